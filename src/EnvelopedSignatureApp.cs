@@ -1,0 +1,133 @@
+using System;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml; 
+using System.Security.Cryptography; 
+using System.Xml; 
+using System.Xml.Schema; 
+using System.Net; 
+
+/// <summary>
+/// Applies the enveloped-signature transform to a document and reads its output back, for testing.
+/// </summary>
+public class EnvelopedSignatureApp
+{
+    public static StreamWriter outWriter;
+    public static void ShowTransformProperties(XmlDocument xmlDoc) 
+    {
+        XmlDsigEnvelopedSignatureTransform envTransform = null;
+        object o = null;
+        Type[] types = null;
+        XmlDsigEnvelopedSignatureTransform transform2 = null;
+        Type[] outputTypeArray = null;
+        string transformString = null;
+        Type inType = null;
+        XmlDocument doc = null;
+        Type type = null;
+        XmlNodeList list2 = null;
+        bool includeComments = false;
+
+        envTransform = new XmlDsigEnvelopedSignatureTransform();
+        envTransform.Algorithm = SignedXml.XmlDsigEnvelopedSignatureTransformUrl;
+        XmlElement xml = envTransform.GetXml();
+       
+        // Specify acceptable inputs. 
+        types = envTransform.InputTypes;
+        int index = 0;
+        // Input types are compared exactly with the document's runtime type, so a subclass of
+        // XmlDocument matches none and no input is loaded.
+        while (index < types.Length) 
+        {
+            if (types[index] == xmlDoc.GetType()) 
+            {
+                envTransform.LoadInput(xmlDoc);
+                includeComments = false;
+                transform2 = new XmlDsigEnvelopedSignatureTransform(includeComments);
+                transformString = transform2.ToString();
+                // "//." selects every node in the document.
+                transform2.LoadInnerXml(xmlDoc.SelectNodes("//."));
+                break;
+            }
+            else
+            {
+                index++;
+            }               
+        }
+        // Specify what output is desired. 
+        outputTypeArray = envTransform.OutputTypes;
+        // Output types are scanned from the last. The first XmlDocument or XmlNodeList match is
+        // fetched and ends the loop. Any other type is read with GetOutput() and the scan goes on.
+        for (index = outputTypeArray.Length - 1; index >= 0; index--) 
+        {
+            if (outputTypeArray[index] == typeof(XmlDocument)) 
+            {
+                inType = typeof(XmlDocument);
+                doc = (XmlDocument) envTransform.GetOutput(inType);
+                break;
+            }
+            else if (outputTypeArray[index] == typeof(XmlNodeList)) 
+            {
+                type = typeof(XmlNodeList);
+                list2 = (XmlNodeList) envTransform.GetOutput(type);
+                break;
+            }
+            else 
+            {
+                o = envTransform.GetOutput();
+            }
+        }
+    }
+
+    // utility functions
+    public static void ValidationEventHandlerOne(object sender, ValidationEventArgs e) 
+    {
+        string exceptionMessage = null;
+        string errorMessage = null;
+
+        exceptionMessage = "";
+        errorMessage = "";
+        // Only Error severity is written, so warnings pass silently.
+        switch (e.Severity) 
+        {
+            case XmlSeverityType.Error:
+                exceptionMessage = "Error: " + (e.Message);
+                writeError(exceptionMessage);
+                break;  
+        }
+    }   
+    public static Uri ResolveUris(Uri baseUri, string relativeUri) 
+    {
+        Uri uriResolvedUrl = null;
+        XmlDsigEnvelopedSignatureTransform resolver = null;
+        XmlUrlResolver xmlResolver = new XmlUrlResolver();
+        
+        // The current user's default credentials are attached to this resolver for any later
+        // fetch.
+        xmlResolver.Credentials = CredentialCache.DefaultCredentials;
+        resolver = new XmlDsigEnvelopedSignatureTransform();
+        resolver.Resolver = xmlResolver;
+        uriResolvedUrl = xmlResolver.ResolveUri(baseUri, relativeUri);
+        return uriResolvedUrl;
+    }
+    /// <summary>
+    /// outWriter must be assigned before the first call. A bare "\n" ends each line the same way on
+    /// every platform.
+    /// </summary>
+    public static void writeError(String value) 
+    {
+        outWriter.Write(value);
+        outWriter.Write("\n");
+    }
+    /// <summary>
+    /// The banner goes to the console, not to outWriter.
+    /// </summary>
+    public static void Usage()
+    {
+        Console.WriteLine("************************************************************************");
+        Console.WriteLine("XML XADES/BES signature mini-app -- Developed for the NORTHWIND project WP3");
+        Console.WriteLine("*******************Parameters supplied are incorrect!*******************");
+        Console.WriteLine("This app is intended for testing only   -  No stand-alone usage,sorry...");
+        Console.WriteLine("*********  Developed by Marta R.  -  Fabrikam - 2008 - Italy  *********");
+        Console.WriteLine("************************************************************************");
+    }
+}
