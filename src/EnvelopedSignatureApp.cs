@@ -34,18 +34,18 @@ public class EnvelopedSignatureApp
         // Specify acceptable inputs. 
         types = envTransform.InputTypes;
         int index = 0;
-        // Input types are compared exactly with the document's runtime type, so a subclass of
-        // XmlDocument matches none and no input is loaded.
+        // An input type matches the document's runtime type or any type it derives from, so a
+        // subclass of XmlDocument is loaded as well.
         while (index < types.Length) 
         {
-            if (types[index] == xmlDoc.GetType()) 
+            if (types[index].IsAssignableFrom(xmlDoc.GetType())) 
             {
                 envTransform.LoadInput(xmlDoc);
                 includeComments = false;
                 transform2 = new XmlDsigEnvelopedSignatureTransform(includeComments);
                 transformString = transform2.ToString();
-                // "//." selects every node in the document.
-                transform2.LoadInnerXml(xmlDoc.SelectNodes("//."));
+                // The transform's own inner XML, which is empty.
+                transform2.LoadInnerXml(xml.ChildNodes);
                 break;
             }
             else
@@ -129,5 +129,35 @@ public class EnvelopedSignatureApp
         Console.WriteLine("This app is intended for testing only   -  No stand-alone usage,sorry...");
         Console.WriteLine("*********  Developed by Marta R.  -  Fabrikam - 2008 - Italy  *********");
         Console.WriteLine("************************************************************************");
+    }
+    /// <summary>
+    /// Validates the document against the schema it names, then applies the transform to it.
+    /// </summary>
+    public static int Main(string[] args)
+    {
+        Uri documentUri = null;
+        XmlReaderSettings settings = null;
+        XmlReader reader = null;
+        XmlDocument xmlDoc = null;
+
+        if (args.Length != 2)
+        {
+            Usage();
+            return 1;
+        }
+        outWriter = new StreamWriter(args[1]);
+        documentUri = ResolveUris(null, args[0]);
+        settings = new XmlReaderSettings();
+        settings.ValidationType = ValidationType.Schema;
+        settings.ValidationFlags |= XmlSchemaValidationFlags.ProcessSchemaLocation;
+        settings.XmlResolver = new XmlUrlResolver();
+        settings.ValidationEventHandler += new ValidationEventHandler(ValidationEventHandlerOne);
+        reader = XmlReader.Create(documentUri.AbsoluteUri, settings);
+        xmlDoc = new XmlDocument();
+        xmlDoc.Load(reader);
+        reader.Close();
+        ShowTransformProperties(xmlDoc);
+        outWriter.Close();
+        return 0;
     }
 }
