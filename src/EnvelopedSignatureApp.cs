@@ -82,15 +82,13 @@ public class EnvelopedSignatureApp
     public static void ValidationEventHandlerOne(object sender, ValidationEventArgs e) 
     {
         string exceptionMessage = null;
-        string errorMessage = null;
 
         exceptionMessage = "";
-        errorMessage = "";
         // Only Error severity is written, so warnings pass silently.
         switch (e.Severity) 
         {
             case XmlSeverityType.Error:
-                exceptionMessage = "Error: " + (e.Message);
+                exceptionMessage = "Error: " + e.Message;
                 writeError(exceptionMessage);
                 break;  
         }
