@@ -21,10 +21,10 @@ public class EnvelopedSignatureApp
         XmlDsigEnvelopedSignatureTransform transform2 = null;
         Type[] outputTypeArray = null;
         string transformString = null;
-        Type inType = null;
+        Type documentType = null;
         XmlDocument doc = null;
-        Type type = null;
-        XmlNodeList list2 = null;
+        Type nodeListType = null;
+        XmlNodeList nodeList = null;
         bool includeComments = false;
 
         envTransform = new XmlDsigEnvelopedSignatureTransform();
@@ -61,14 +61,14 @@ public class EnvelopedSignatureApp
         {
             if (outputTypeArray[index] == typeof(XmlDocument)) 
             {
-                inType = typeof(XmlDocument);
-                doc = (XmlDocument) envTransform.GetOutput(inType);
+                documentType = typeof(XmlDocument);
+                doc = (XmlDocument) envTransform.GetOutput(documentType);
                 break;
             }
             else if (outputTypeArray[index] == typeof(XmlNodeList)) 
             {
-                type = typeof(XmlNodeList);
-                list2 = (XmlNodeList) envTransform.GetOutput(type);
+                nodeListType = typeof(XmlNodeList);
+                nodeList = (XmlNodeList) envTransform.GetOutput(nodeListType);
                 break;
             }
             else 
