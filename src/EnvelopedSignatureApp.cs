@@ -96,14 +96,14 @@ public class EnvelopedSignatureApp
     public static Uri ResolveUris(Uri baseUri, string relativeUri) 
     {
         Uri uriResolvedUrl = null;
-        XmlDsigEnvelopedSignatureTransform resolver = null;
+        XmlDsigEnvelopedSignatureTransform transform = null;
         XmlUrlResolver xmlResolver = new XmlUrlResolver();
         
         // The current user's default credentials are attached to this resolver for any later
         // fetch.
         xmlResolver.Credentials = CredentialCache.DefaultCredentials;
-        resolver = new XmlDsigEnvelopedSignatureTransform();
-        resolver.Resolver = xmlResolver;
+        transform = new XmlDsigEnvelopedSignatureTransform();
+        transform.Resolver = xmlResolver;
         uriResolvedUrl = xmlResolver.ResolveUri(baseUri, relativeUri);
         return uriResolvedUrl;
     }
